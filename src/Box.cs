@@ -37,7 +37,7 @@ namespace MrBeatLoop {
         public void draw(Color drawCol) {
             // Begin and End wrap all eight draws, so this must not be called while another
             // SpriteBatch Begin is open.
-            m_persistentData.getSpriteBatch().Begin();
+            m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             m_persistentData.getSpriteBatch().Draw(m_fillTex,
                 new Rectangle((int)m_topLeft.X, (int)m_topLeft.Y, (int)m_botRight.X - (int)m_topLeft.X, (int)m_botRight.Y - (int)m_topLeft.Y), drawCol);
             // Top edge sits above the fill, for example topLeft.Y 100 with thickness 16 covers

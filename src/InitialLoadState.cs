@@ -71,7 +71,7 @@ namespace MrBeatLoop {
             // only after a failure.
             if (m_loading && !m_loaded) {
                 m_persistentData.setFadeTarg(0.0);
-                m_persistentData.getSpriteBatch().Begin();
+                m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
                 m_persistentData.getSpriteBatch().DrawString(m_persistentData.getFont24(), "Could not load. Press start to continue", new Vector2(300f, 300f), Color.White);
                 m_persistentData.getSpriteBatch().End();
             }

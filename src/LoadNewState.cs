@@ -194,7 +194,7 @@ namespace MrBeatLoop
         {
             m_persistentData.getDevice().Clear(Color.Black);
 
-            m_persistentData.getSpriteBatch().Begin();
+            m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             if (Guide.IsTrialMode)
             {

@@ -220,7 +220,7 @@ namespace MrBeatLoop
             float amtRad = -1.0f + 2.0f * ( (amt - min) / ( max - min ) );
             amtRad *= (0.25f * (float)Math.PI);
 
-            m_persistentData.getSpriteBatch().Begin();
+            m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             m_persistentData.getSpriteBatch().Draw(m_dial, new Microsoft.Xna.Framework.Rectangle((int)pos.X,
                                                                                     (int)pos.Y,
@@ -280,7 +280,7 @@ namespace MrBeatLoop
 
             
 
-            m_persistentData.getSpriteBatch().Begin();
+            m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             
             // The background is drawn twice, 1280 apart, so it scrolls without a gap while
             // m_offset stays in (-1280, 0].
@@ -303,7 +303,7 @@ namespace MrBeatLoop
                         (float)m_beatsPerMinuteHighest, 
                         (float)m_currentLoopData.getBPM());
 
-            m_persistentData.getSpriteBatch().Begin();
+            m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             m_persistentData.getSpriteBatch().Draw(m_persistentData.getRightStickTex(), new Microsoft.Xna.Framework.Rectangle(1100, 600, 64, 64), Color.White);
             m_persistentData.getSpriteBatch().Draw(m_persistentData.getDpadTex(), new Microsoft.Xna.Framework.Rectangle(125, 600, 64, 64), Color.White);
@@ -417,7 +417,7 @@ namespace MrBeatLoop
                     // decaying to 0 over one second in update.
                     m_trialBox.draw(new Color(Color.Red, (float)m_trialMessage));
 
-                    m_persistentData.getSpriteBatch().Begin();
+                    m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                     m_persistentData.getSpriteBatch().DrawString(m_persistentData.getFont24(), "TRIAL MODE SUPPORTS ONLY 3 INSTRUMENTS AT ONCE", new Vector2(200 + 2, 200 + 2), new Color( Color.Black, (float)m_trialMessage ));
                     m_persistentData.getSpriteBatch().DrawString(m_persistentData.getFont24(), "TRIAL MODE SUPPORTS ONLY 3 INSTRUMENTS AT ONCE", new Vector2(200, 200), new Color(Color.White, (float)m_trialMessage));

@@ -199,7 +199,7 @@ namespace MrBeatLoop
 
         public void drawFade ()
         {
-            m_spriteBatch.Begin ();
+            m_spriteBatch.Begin (SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 			// Covers the 1280x720 back buffer set up in Game1.
 			m_spriteBatch.Draw(m_fadeTex, new Rectangle(0, 0, 1280, 720), new Color(Color.White, (float)m_fade));
             m_spriteBatch.End ();

@@ -428,7 +428,7 @@ namespace MrBeatLoop
 
             
 
-            m_persistentData.getSpriteBatch ().Begin ();
+            m_persistentData.getSpriteBatch ().Begin (SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             // Must pick the same list the row numbering in update assumes.
             List<string> opts = m_optionsNormal;

@@ -69,7 +69,7 @@ namespace MrBeatLoop {
         }
         public override void draw() {
             m_persistentData.getDevice().Clear(Color.White);
-            m_persistentData.getSpriteBatch().Begin();
+            m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // The logo is centred horizontally, which assumes a 1280 by 720 screen. The offset is
             // how far its top sits above the bottom edge.
             m_persistentData.getSpriteBatch().Draw(m_texture, new Vector2((float)(640 - m_texture.Width / 2), (float)(720.0 - m_offset)), Color.White);
