@@ -110,9 +110,8 @@ namespace MrBeatLoop {
                         m_loaded = true;
                     }
                 } catch {
-                    // Failing to open the container resets m_loading, so the next update tries the
-                    // selector again.
-                    m_loading = false;
+                    // Failing to open the container leaves m_loading set, so the failure message
+                    // shows and Start moves on.
                 }
             }
         }

@@ -180,7 +180,15 @@ namespace MrBeatLoop
                 // The device was lost while the menu was open, so the selector reopens and the
                 // next frames are skipped.
                 m_changingDevice = true;
-                Guide.BeginShowStorageDeviceSelector(showDeviceSelect, null);
+                try
+                {
+                    Guide.BeginShowStorageDeviceSelector(showDeviceSelect, null);
+                }
+                catch (Exception)
+                {
+                    // As in enter, a selector that cannot be shown drops the menu back to the game.
+                    m_ok = false;
+                }
 
             }
 

@@ -236,6 +236,10 @@ namespace MrBeatLoop
         {
             string home = Path.Combine(GameDriver.newHome(), "unplugged");
             GameDriver.run(true, home, failedLoad);
+            // A connected device whose container cannot be opened: a file stands in its place.
+            home = GameDriver.newHome();
+            File.WriteAllText(Path.Combine(home, "Mr BeatLoop"), "");
+            GameDriver.run(true, home, failedLoad);
         }
 
         private static IEnumerable<Func<bool>> failedLoad(GameDriver game)
