@@ -38,14 +38,14 @@ namespace MrBeatLoop {
                 // selector shown.
                 if (m_persistentData.getStorageDevice() != null && m_persistentData.getStorageDevice().IsConnected) {
                     m_loading = true;
-                    loadHighScoresCallback(null);
+                    loadLoopsCallback(null);
                     return;
                 } else {
                     try {
                         // m_loading is set before the async call, so later updates wait instead of
                         // opening the selector again.
                         m_loading = true;
-                        Guide.BeginShowStorageDeviceSelector(loadHighScoresCallback, null);
+                        Guide.BeginShowStorageDeviceSelector(loadLoopsCallback, null);
                     } catch {
                     }
                 }
@@ -77,7 +77,7 @@ namespace MrBeatLoop {
             }
         }
 
-        private void loadHighScoresCallback(IAsyncResult result) {
+        private void loadLoopsCallback(IAsyncResult result) {
             // A null result means a device chosen earlier is being reused, not a selector
             // completion.
             if (result != null && result.IsCompleted) {

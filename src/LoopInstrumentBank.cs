@@ -71,7 +71,7 @@ namespace MrBeatLoop
             m_currentLoopData = new Loop(persistentData);
 
 
-            // The fourth argument is what allowHold returns for that instrument; canHold and the X
+            // The fifth argument is what allowHold returns for that instrument; canHold and the X
             // button only place eHold notes where it is true.
             m_instruments.Add(new Instrument("INS0", Color.DarkGoldenrod, "Chiptune Bzzz", true, false, persistentData.getContentManager()));
             m_instruments.Add(new Instrument("INS1", Color.DarkRed, "Rubber Bass", true, false, persistentData.getContentManager()));
@@ -544,7 +544,7 @@ namespace MrBeatLoop
                 bool allowNext = true;
                 if (Guide.IsTrialMode)
                 {
-                    int trial3 = 0;
+                    int otherInstrumentsInUse = 0;
                     // Scans index 0..15 though only 11 instruments exist; this relies on Loop
                     // accepting instrument indices up to 15, as saveToFile's 16-wide loop also
                     // does.
@@ -561,7 +561,7 @@ namespace MrBeatLoop
 
                                     if (m_currentLoopData.get(i, x, y) != Loop.NoteState.eOff)
                                     {
-                                        ++trial3;
+                                        ++otherInstrumentsInUse;
                                         foundIns = true;
                                         break;
                                     }
@@ -575,9 +575,9 @@ namespace MrBeatLoop
                         }
                     }
 
-                    // trial3 can't exceed 3 meaningfully here because reaching 3 blocks a fourth
-                    // instrument from ever gaining notes.
-                    if (trial3 == 3)
+                    // otherInstrumentsInUse can't exceed 3 meaningfully here because reaching 3
+                    // blocks a fourth instrument from ever gaining notes.
+                    if (otherInstrumentsInUse == 3)
                     {
                         allowNext = false;
                         m_trialMessage = 1.0;
@@ -629,11 +629,10 @@ namespace MrBeatLoop
                             }
                         }
 
-            // bps here is steps per second: 120 BPM gives 4 steps a second, so the 16-step loop
-            // lasts 4 seconds.
-            double bps = m_currentLoopData.getBPM() / 30.0;
+            // 120 BPM gives 4 steps a second, so the 16-step loop lasts 4 seconds.
+            double stepsPerSecond = m_currentLoopData.getBPM() / 30.0;
             int snapshot = (int)m_beatPos;
-            m_beatPos += dt * bps;
+            m_beatPos += dt * stepsPerSecond;
 
             // Wraps the playhead; a loop rather than a single subtraction in case a long frame
             // skips past more than one cycle.

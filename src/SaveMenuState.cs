@@ -387,10 +387,10 @@ namespace MrBeatLoop
             return "save_menu";
         }
 
-        // Level save/load
+        // Saves the working loop into slot index
         public bool saveToIndex (int index)
         {
-            bool didLoad = false;
+            bool didSave = false;
             try
             {
                 using (StorageContainer container = m_persistentData.getStorageDevice().OpenContainer("Mr BeatLoop"))
@@ -410,14 +410,14 @@ namespace MrBeatLoop
                     }
 
                     m_saved = 1.0;
-                    didLoad = true;
+                    didSave = true;
                 }
             }
             catch 
             {
             }
 
-            return didLoad;
+            return didSave;
 
 
         }
