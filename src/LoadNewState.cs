@@ -16,7 +16,7 @@ namespace MrBeatLoop
         PersistentData m_persistentData;
         LoopInstrumentBank m_bank;
 
-        double m_ii = 0.0f;
+        double m_stickTravel = 0.0f;
 
         bool m_complete = false;
 
@@ -32,7 +32,7 @@ namespace MrBeatLoop
             m_persistentData.setFadeTarg(0.0);
             // -1 selects CREATE NEW LOOP; 0 and up select the nth non-empty bank slot.
             m_index = -1;
-            m_ii = 0.0;
+            m_stickTravel = 0.0;
             m_complete = false;
         }
 
@@ -46,24 +46,24 @@ namespace MrBeatLoop
             {
                 // Stick travel accumulates to step the selection; under 0.2 deflection it resets,
                 // so only a firm push scrolls.
-                m_ii -= m_persistentData.getInputWrapper().getLeftAnalog().Y * (float)deltaTime * 20;
+                m_stickTravel -= m_persistentData.getInputWrapper().getLeftAnalog().Y * (float)deltaTime * 20;
                 if (Math.Abs(m_persistentData.getInputWrapper().getLeftAnalog().Y) < 0.2)
                 {
-                    m_ii = 0;
+                    m_stickTravel = 0;
                 }
 
                 if (m_persistentData.getInputWrapper().wasPreviouslyPressed(InputWrapper.GameControl.directionDown) == false &&
                     m_persistentData.getInputWrapper().isPressed(InputWrapper.GameControl.directionDown) == true)
                 {
                     ++m_index;
-                    m_ii = 0.0;
+                    m_stickTravel = 0.0;
                 }
 
                 if (m_persistentData.getInputWrapper().wasPreviouslyPressed(InputWrapper.GameControl.directionUp) == false &&
                     m_persistentData.getInputWrapper().isPressed(InputWrapper.GameControl.directionUp) == true)
                 {
                     --m_index;
-                    m_ii = 0.0;
+                    m_stickTravel = 0.0;
                 }
 
                 int playeridx = -1;
@@ -85,16 +85,16 @@ namespace MrBeatLoop
                     }
                 }
 
-                if (m_ii > 1.0)
+                if (m_stickTravel > 1.0)
                 {
                     ++m_index;
-                    m_ii = 0.0;
+                    m_stickTravel = 0.0;
                 }
 
-                if (m_ii < -1.0)
+                if (m_stickTravel < -1.0)
                 {
                     --m_index;
-                    m_ii = 0.0;
+                    m_stickTravel = 0.0;
                 }
 
                 {
@@ -144,21 +144,21 @@ namespace MrBeatLoop
                     {
                         // Turns the nth non-empty slot back into its bank index; the order matches
                         // the list in draw.
-                        int aindex = 0;
-                        int ii = 0;
+                        int bankIndex = 0;
+                        int filledSeen = 0;
                         for (int i = 0; i < 20; ++i)
                         {
-                            if ( ii == m_index && m_bank.getLoop(i).isEmpty() == false)
+                            if ( filledSeen == m_index && m_bank.getLoop(i).isEmpty() == false)
                             {
-                                aindex = i;
+                                bankIndex = i;
                             }
 
                             if (m_bank.getLoop(i).isEmpty() == false)
                             {
-                                ++ii;
+                                ++filledSeen;
                             }
                         }
-                       m_bank.copyFrom(aindex);
+                       m_bank.copyFrom(bankIndex);
                     }
 
                     // Once complete, input is ignored and the screen fades out until getTransition

@@ -38,8 +38,8 @@ namespace MrBeatLoop
 
         int m_x = 0;
         int m_y = 0;
-        float m_xx = 0.0f;
-        float m_yy = 0.0f;
+        float m_stickTravelX = 0.0f;
+        float m_stickTravelY = 0.0f;
 
         double m_beatPos = 15;
 
@@ -449,30 +449,30 @@ namespace MrBeatLoop
             {
                 // Accumulates stick travel at up to 20 cells a second; the cursor steps one cell
                 // each time the accumulator passes +/-1, then it restarts at 0.
-                m_xx += m_persistentData.getInputWrapper().getLeftAnalog().X * (float)dt * 20;
-                m_yy -= m_persistentData.getInputWrapper().getLeftAnalog().Y * (float)dt * 20;
+                m_stickTravelX += m_persistentData.getInputWrapper().getLeftAnalog().X * (float)dt * 20;
+                m_stickTravelY -= m_persistentData.getInputWrapper().getLeftAnalog().Y * (float)dt * 20;
 
-                if (m_xx > 1.0f)
+                if (m_stickTravelX > 1.0f)
                 {
-                    m_xx = 0.0f;
+                    m_stickTravelX = 0.0f;
                     m_x++;
                 }
 
-                if (m_xx < -1.0f)
+                if (m_stickTravelX < -1.0f)
                 {
-                    m_xx = 0.0f;
+                    m_stickTravelX = 0.0f;
                     m_x--;
                 }
 
-                if (m_yy > 1.0f)
+                if (m_stickTravelY > 1.0f)
                 {
-                    m_yy = 0.0f;
+                    m_stickTravelY = 0.0f;
                     m_y++;
                 }
 
-                if (m_yy < -1.0f)
+                if (m_stickTravelY < -1.0f)
                 {
-                    m_yy = 0.0f;
+                    m_stickTravelY = 0.0f;
                     m_y--;
                 }
 
@@ -499,8 +499,8 @@ namespace MrBeatLoop
             }
             else
             {
-                m_xx = 0.0f;
-                m_yy = 0.0f;
+                m_stickTravelX = 0.0f;
+                m_stickTravelY = 0.0f;
             }
 
             if (Math.Abs(m_persistentData.getInputWrapper().getRightAnalog().X) > 0.1)

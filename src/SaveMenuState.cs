@@ -59,7 +59,7 @@ namespace MrBeatLoop
         /// Stick accumulator. Each time it passes +1 or -1 the row moves by one. At full deflection
         /// it grows by 20 per second, so the row steps about every 0.05 s.
         /// </summary>
-        private double m_ii;
+        private double m_stickTravel;
 
         /// <summary>
         /// Plain Save only makes sense with a loaded slot to overwrite.
@@ -124,7 +124,7 @@ namespace MrBeatLoop
             }
             m_transition = null;
 
-            m_ii = 0.0;
+            m_stickTravel = 0.0;
             m_fade = 0.0;
 
             m_column = 0;
@@ -201,14 +201,15 @@ namespace MrBeatLoop
                     m_fade = 1.0;
                 }
 
-                // Pushing up gives a positive Y, which makes m_ii negative and so decreases m_row.
-                m_ii -= m_persistentData.getInputWrapper().getLeftAnalog().Y * (float)deltaTime * 20.0f;
+                // Pushing up gives a positive Y, which makes m_stickTravel negative and so decreases
+                // m_row.
+                m_stickTravel -= m_persistentData.getInputWrapper().getLeftAnalog().Y * (float)deltaTime * 20.0f;
 
                 // Dead zone: under 0.2 deflection the accumulator resets, so resting drift never
                 // moves the selection.
                 if (Math.Abs(m_persistentData.getInputWrapper().getLeftAnalog().Y) < 0.2)
                 {
-                    m_ii = 0.0;
+                    m_stickTravel = 0.0;
                 }
 
                 // Buttons first
@@ -217,26 +218,26 @@ namespace MrBeatLoop
                     m_row++;
                     // A d-pad step clears the stick accumulator so both inputs can't step on the
                     // same push.
-                    m_ii = 0.0;
+                    m_stickTravel = 0.0;
                 }
                 if (m_persistentData.getInputWrapper().wasPreviouslyPressed(InputWrapper.GameControl.directionUp) == false && m_persistentData.getInputWrapper().isPressed(InputWrapper.GameControl.directionUp))
                 {
                     m_row--;
-                    m_ii = 0.0;
+                    m_stickTravel = 0.0;
                 }
 
 
                 // Analogue after
-                if (m_ii>1.0)
+                if (m_stickTravel>1.0)
                 {
                     m_row++;
-                    m_ii = 0;
+                    m_stickTravel = 0;
                 }
 
-                if (m_ii < -1.0)
+                if (m_stickTravel < -1.0)
                 {
                     m_row--;
-                    m_ii = 0;
+                    m_stickTravel = 0;
                 }
 
 
