@@ -84,9 +84,8 @@ namespace MrBeatLoop {
                 m_persistentData.setStorageDevice(Guide.EndShowStorageDeviceSelector(result));
             }
             if (m_persistentData.getStorageDevice() != null && m_persistentData.getStorageDevice().IsConnected) {
-                StorageContainer container;
                 try {
-                    using (container = m_persistentData.getStorageDevice().OpenContainer("Mr BeatLoop")) {
+                    using (StorageContainer container = m_persistentData.getStorageDevice().OpenContainer("Mr BeatLoop")) {
                         try {
                             for (int i = 0; i < 20; i++) {
                                 string filename = Path.Combine(container.Path, "loop" + i + ".txt");

@@ -231,8 +231,8 @@ namespace MrBeatLoop
             // The needle pivots at (8, 52) in its texture, placed at the dial's horizontal centre
             // and 80% down.
             m_persistentData.getSpriteBatch().Draw(m_needle,
-                                                pos + new Vector2((float)size.X / 2,
-                                                                    (float)size.Y * 0.8f),
+                                                pos + new Vector2(size.X / 2,
+                                                                    size.Y * 0.8f),
                                                 null, 
                                                 Color.White, 
                                                 amtRad, 
@@ -653,7 +653,7 @@ namespace MrBeatLoop
                     {
                         // eOn retriggers the note; eHold leaves the sound running; eOff silences
                         // it, which is how a held note ends.
-                        if ((int)m_currentLoopData.get(ins, p, x) == (int)Loop.NoteState.eOn)
+                        if (m_currentLoopData.get(ins, p, x) == Loop.NoteState.eOn)
                         {
                             i.stopNote(x, m_persistentData.getAudioHandler());
                             i.playNote(x, m_persistentData.getAudioHandler());

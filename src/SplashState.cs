@@ -72,7 +72,7 @@ namespace MrBeatLoop {
             m_persistentData.getSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // The logo is centred horizontally, which assumes a 1280 by 720 screen. The offset is
             // how far its top sits above the bottom edge.
-            m_persistentData.getSpriteBatch().Draw(m_texture, new Vector2((float)(640 - m_texture.Width / 2), (float)(720.0 - m_offset)), Color.White);
+            m_persistentData.getSpriteBatch().Draw(m_texture, new Vector2(640 - m_texture.Width / 2, (float)(720.0 - m_offset)), Color.White);
             m_persistentData.getSpriteBatch().End();
         }
     }
